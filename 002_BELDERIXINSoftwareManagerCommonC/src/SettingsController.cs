@@ -64,7 +64,7 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
         /// <summary>
         /// The config file path and name
         /// </summary>
-        private readonly string configPathName = new Uri(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase)).LocalPath + @"\config.xml";
+        private readonly string configPathName = Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath), "config.xml");
 
         /// <summary>
         /// The private singleton constructor.

@@ -1,4 +1,3 @@
-using BELDERIX.IN.SoftwareManager.Common.ViewModels;
 using BELDERIX.IN.SoftwareManager.UI.Models;
 using BELDERIX.IN.SoftwareManager.UI.ViewModels;
 using log4net;
@@ -47,8 +46,8 @@ namespace BELDERIX.IN.SoftwareManager.UI.Views
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
             // Only absolute URIs are opened, handed to the shell so the default browser or handler
-            // launches them; the hyperlinks declare an empty NavigateUri, so nothing opens unless
-            // it gets set elsewhere.
+            // launches them; the hyperlinks bind NavigateUri to the selected package's links, so
+            // nothing opens where the package has none.
             if (e.Source is Hyperlink)
             {
                 var linkSource = e.Source as Hyperlink;

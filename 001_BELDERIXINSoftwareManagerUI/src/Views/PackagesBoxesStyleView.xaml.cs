@@ -84,8 +84,7 @@ namespace BELDERIX.IN.SoftwareManager.UI.Views
 
         private void Install_Click(object sender, RoutedEventArgs e)
         {
-            // The Install hyperlink in the markup sets no CommandParameter, so this cast yields
-            // null unless one is supplied.
+            // The Install hyperlink's CommandParameter is bound to the package's Id.
             string packageId = (string)((Hyperlink)sender).CommandParameter;
             this.packagesViewModel.InstallPackage(packageId);
         }

@@ -102,7 +102,7 @@ namespace BELDERIX.IN.SoftwareManager.UI.Views
             GridViewColumnHeader viewColumnHeader = e.OriginalSource as GridViewColumnHeader;
             // Header clicks reach this handler via ButtonBase.Click; columns without
             // DisplayMemberBinding (checkbox, icon) are not sortable, and the binding path (e.g.
-            // "Name") is the sort key.
+            // "Title") is the sort key.
             if (viewColumnHeader != null && viewColumnHeader.Column.DisplayMemberBinding != null)
             {
                 this.packagesViewModel.Sort((viewColumnHeader.Column.DisplayMemberBinding as System.Windows.Data.Binding).Path.Path);
