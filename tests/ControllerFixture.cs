@@ -23,7 +23,7 @@ namespace BELDERIX.IN.SoftwareManager.Tests
     /// A folder feed of built packages, the config.xml beside the Common assembly, and the
     /// controllers as MainViewModel creates them.
     /// </summary>
-    public class ControllerFixture
+    public class ControllerFixture : IDisposable
     {
         public ControllerFixture()
         {
@@ -77,6 +77,11 @@ namespace BELDERIX.IN.SoftwareManager.Tests
         {
             Environment.SetEnvironmentVariable("ChocolateyInstall", Path.Combine(Root, Guid.NewGuid().ToString("N")));
             Logger.Clear();
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(Root, true);
         }
 
         private void BuildPackage(string content, string id, string version, string language, string tag)

@@ -31,15 +31,11 @@ namespace chocolatey.infrastructure.app.services
 
         public IEnumerable<ChocolateySource> source_list(ChocolateyConfiguration configuration)
         {
-            if (!File.Exists(SourcesFile))
-            {
-                return new List<ChocolateySource>();
-            }
-            return XDocument.Load(SourcesFile).Root.Elements("source").Select(s => new ChocolateySource
+            return LoadSources().Elements("source").Select(s => new ChocolateySource
             {
                 Id = (string)s.Attribute("id"),
                 Value = (string)s.Attribute("value"),
-                Disabled = (bool)s.Attribute("disabled")
+                Disabled = (bool?)s.Attribute("disabled") ?? false
             }).ToList();
         }
 
@@ -175,27 +171,40 @@ namespace chocolatey.infrastructure.app.services
 
         private void ChangeSources(string command, string name, string address)
         {
-            List<ChocolateySource> sources = source_list(null).ToList();
-            ChocolateySource source = sources.FirstOrDefault(s => s.Id == name);
+            XElement sources = LoadSources();
+            XElement source = sources.Elements("source").FirstOrDefault(s => (string)s.Attribute("id") == name);
             switch (command)
             {
                 case "add":
-                    sources.Remove(source);
-                    sources.Add(new ChocolateySource { Id = name, Value = address });
+                    source?.Remove();
+                    sources.Add(new XElement("source", new XAttribute("id", name), new XAttribute("value", address), new XAttribute("disabled", false)));
                     break;
                 case "remove" when source != null:
-                    sources.Remove(source);
+                    source.Remove();
                     break;
                 case "enable" when source != null:
-                    source.Disabled = false;
+                    source.SetAttributeValue("disabled", false);
                     break;
                 default:
                     Fail($"Source {command} {name} failed: unknown source or command.");
                     return;
             }
             Directory.CreateDirectory(Path.GetDirectoryName(SourcesFile));
-            new XElement("sources", sources.Select(s => new XElement("source", new XAttribute("id", s.Id), new XAttribute("value", s.Value), new XAttribute("disabled", s.Disabled)))).Save(SourcesFile);
+            sources.Document.Save(SourcesFile);
             Log?.Info($"Source {name} {command} done.");
+        }
+
+        /// <summary>
+        /// The sources element of config/chocolatey.config; the rest of the file stays as it is.
+        /// </summary>
+        private static XElement LoadSources()
+        {
+            XDocument document = File.Exists(SourcesFile) ? XDocument.Load(SourcesFile) : new XDocument(new XElement("chocolatey"));
+            if (document.Root.Element("sources") == null)
+            {
+                document.Root.Add(new XElement("sources"));
+            }
+            return document.Root.Element("sources");
         }
 
         /// <summary>
