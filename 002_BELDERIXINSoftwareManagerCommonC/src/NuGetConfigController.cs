@@ -60,11 +60,11 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
         }
 
         /// <summary>
-        /// Lists at most one package of the source.
+        /// Lists at most one package of the source, prereleases included.
         /// </summary>
         public static Action<ChocolateyConfiguration> GetListTestConnectionConfigAction(string source)
         {
-            return GetListSearchServerPackagesConfigAction(null, source, false, 1);
+            return GetListSearchServerPackagesConfigAction(null, source, true, 1);
         }
 
         /// <summary>
