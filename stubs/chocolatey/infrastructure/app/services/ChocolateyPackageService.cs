@@ -127,10 +127,9 @@ namespace chocolatey.infrastructure.app.services
 
         private void Install(string id, string version, string source)
         {
-            IPackageRepository repository = PackageRepositoryFactory.Default.CreateRepository(source);
             IPackage package = string.IsNullOrEmpty(version)
-                ? repository.FindPackagesById(id).Where(p => p.IsReleaseVersion()).OrderByDescending(p => p.Version).FirstOrDefault()
-                : repository.FindPackage(id, SemanticVersion.Parse(version), true, true);
+                ? FindNewest(new List<string> { source }, id, false, out _)
+                : PackageRepositoryFactory.Default.CreateRepository(source).FindPackage(id, SemanticVersion.Parse(version), true, true);
             if (package == null)
             {
                 Fail($"{id} {version} was not found in {source}.");
