@@ -6,7 +6,7 @@ using Xunit;
 namespace BELDERIX.IN.SoftwareManager.Tests
 {
     /// <summary>
-    /// The rules behind the installed and outdated counts and the search box's filter.
+    /// The rules behind the installed and outdated counts, the boxes view's footer and the search box's filter.
     /// </summary>
     [Collection("Controllers")]
     public class PackageTests
@@ -33,6 +33,17 @@ namespace BELDERIX.IN.SoftwareManager.Tests
             package.Version = version;
 
             Assert.Equal(expected, package.UpdateAvailable);
+        }
+
+        [Fact]
+        public void FooterStatusIsZeroForAnInstalledPackageAndOneOtherwise()
+        {
+            Package package = CreatePackage();
+            string installed = package.FooterStatus;
+            package.InstalledVersion = null;
+
+            Assert.Equal("0", installed);
+            Assert.Equal("1", package.FooterStatus);
         }
 
         [Fact]

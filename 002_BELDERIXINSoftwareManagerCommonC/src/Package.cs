@@ -77,6 +77,11 @@ namespace BELDERIX.IN.SoftwareManager.Common
         public bool IsInstalled => !string.IsNullOrEmpty(this.InstalledVersion);
 
         /// <summary>
+        /// Gets the state the footer of the boxes view shows: "0" for an installed package, "1" for one that is not.
+        /// </summary>
+        public string FooterStatus => this.IsInstalled ? "0" : "1";
+
+        /// <summary>
         /// Gets a value indicating whether the package is installed and <see cref="Version"/> is
         /// newer than <see cref="InstalledVersion"/>: the numbers before the first '-' are compared,
         /// and with the same numbers a release is newer than a prerelease.
@@ -134,6 +139,7 @@ namespace BELDERIX.IN.SoftwareManager.Common
         {
             this.OnPropertyChanged(propertyName);
             this.OnPropertyChanged(nameof(this.IsInstalled));
+            this.OnPropertyChanged(nameof(this.FooterStatus));
             this.OnPropertyChanged(nameof(this.UpdateAvailable));
             this.OnPropertyChanged(nameof(this.Filter));
         }
