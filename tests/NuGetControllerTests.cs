@@ -73,6 +73,24 @@ namespace BELDERIX.IN.SoftwareManager.Tests
         }
 
         [Fact]
+        public async Task ListsRunAtTheSameTimeReportOnlyTheirOwnFailure()
+        {
+            string broken = Path.Combine(fixture.Root, "broken");
+            Directory.CreateDirectory(broken);
+            File.WriteAllText(Path.Combine(broken, "kaputt.1.0.0.nupkg"), "kein Paket");
+
+            for (int round = 0; round < 150; round++)
+            {
+                List<Task<List<Package>>> failing = Enumerable.Range(0, 4).Select(i => controller.GetServerPackageVersionsAsync("kaputt", false, broken)).ToList();
+                List<Task<List<Package>>> working = Enumerable.Range(0, 4).Select(i => controller.GetServerPackageVersionsAsync("alpha", false, fixture.Feed)).ToList();
+                await Task.WhenAll(failing.Concat(working));
+
+                Assert.All(failing, task => Assert.Null(task.Result));
+                Assert.All(working, task => Assert.NotNull(task.Result));
+            }
+        }
+
+        [Fact]
         public async Task ChosenVersionIsInstalledOverTheInstalledOne()
         {
             List<Package> versions = await controller.GetServerPackageVersionsAsync("alpha", false, fixture.Feed);

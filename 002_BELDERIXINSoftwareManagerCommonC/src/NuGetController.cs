@@ -119,31 +119,29 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
             try
             {
                 Task<ICollection<PackageResult>> listTask;
-                // The lock only covers configuring choco and starting the list call. Set and
-                // ListAsync must run as one step, because choco keeps a single shared
-                // configuration that the next Set would overwrite.
+                // The lock covers configuring choco, the whole list call and reading the exit
+                // code, because choco keeps a single shared configuration that the next Set would
+                // overwrite and the exit code is process-wide. The extension's Interval argument
+                // is the delay applied around release.
                 using (await chocoLock.WaitAsyncWithDelayReleaseOnDispose(Interval).ConfigureAwait(false))
                 {
                     // configure the get made
                     choco.Set(NuGetConfigController.GetListGetInstalledPackagesConfigAction());
                     listTask = choco.ListAsync<PackageResult>();
+                    packages = (await listTask.ConfigureAwait(false)).ToList();
+                    // if exitcode is not zero, there has been an error
+                    if (Environment.ExitCode != 0)
+                    {
+                        Environment.ExitCode = 0;
+                        systemLogger.Error(Resources.UnableToLoadInstalledPackageList);
+                        uILogger.WriteError(Resources.UnableToLoadInstalledPackageList);
+                        return null;
+                    }
                 }
-                // Awaiting outside the lock lets the next queued operation configure choco while
-                // this list is still running. The extension's Interval argument is the delay
-                // applied around release.
-                packages = (await listTask.ConfigureAwait(false)).ToList();
             }
             catch (Exception e)
             {
                 systemLogger.Error(e.Message);
-                uILogger.WriteError(Resources.UnableToLoadInstalledPackageList);
-                return null;
-            }
-            // if exitcode is not zero, there has been an error
-            if (Environment.ExitCode != 0)
-            {
-                Environment.ExitCode = 0;
-                systemLogger.Error(Resources.UnableToLoadInstalledPackageList);
                 uILogger.WriteError(Resources.UnableToLoadInstalledPackageList);
                 return null;
             }
@@ -230,20 +228,20 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
                     // configure the get made
                     choco.Set(NuGetConfigController.GetListGetServerPackageConfigAction(sources, includePrerelease, numberOfPackages));
                     listTask = choco.ListAsync<PackageResult>();
+                    packages = (await listTask.ConfigureAwait(false)).ToList();
+                    // if exitcode is not zero, there has been an error
+                    if (Environment.ExitCode != 0)
+                    {
+                        Environment.ExitCode = 0;
+                        systemLogger.Error(string.Format(Resources.UnableToLoadPackageList, sources));
+                        uILogger.WriteError(string.Format(Resources.UnableToLoadPackageList, sources));
+                        return null;
+                    }
                 }
-                packages = (await listTask.ConfigureAwait(false)).ToList();
             }
             catch (Exception e)
             {
                 systemLogger.Error(e.Message);
-                uILogger.WriteError(string.Format(Resources.UnableToLoadPackageList, sources));
-                return null;
-            }
-            // if exitcode is not zero, there has been an error
-            if (Environment.ExitCode != 0)
-            {
-                Environment.ExitCode = 0;
-                systemLogger.Error(string.Format(Resources.UnableToLoadPackageList, sources));
                 uILogger.WriteError(string.Format(Resources.UnableToLoadPackageList, sources));
                 return null;
             }
@@ -289,15 +287,17 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
             ConcurrentDictionary<string, PackageResult> packages;
             try
             {
-                // For example, with the default 100000 this cancels after 100 seconds.
-                var cancellationToken = new CancellationTokenSource();
+                // For example, with the default 100000 this cancels after 100 seconds. The source,
+                // and with it its timer, is disposed when the try block ends.
+                using var cancellationToken = new CancellationTokenSource();
                 // The timer starts before the lock is awaited, so time spent waiting for the lock
                 // counts against timeoutMs. A cancel before Task.Run starts ends in
                 // OperationCanceledException.
                 cancellationToken.CancelAfter(timeoutMs);
                 Task<ConcurrentDictionary<string, PackageResult>> upgradeTask;
-                // Here the lock covers reading the configuration and resolving the service, so the
-                // config passed to upgrade_noop is the one just set.
+                // Here the lock covers reading the configuration, resolving the service, the whole
+                // run and reading the exit code, so the config passed to upgrade_noop is the one
+                // just set and the exit code belongs to this run.
                 using (await chocoLock.WaitAsyncWithDelayReleaseOnDispose(Interval).ConfigureAwait(false))
                 {
                     // configure the get made
@@ -309,8 +309,16 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
                     // not started yet, and the await below never gives up after it starts, so a
                     // hanging call can still block past timeoutMs.
                     upgradeTask = Task.Run(() => { return nugetService.upgrade_noop(config, null); }, cancellationToken.Token);
+                    packages = await upgradeTask.ConfigureAwait(false);
+                    // if exitcode is not zero, there has been an error
+                    if (Environment.ExitCode != 0)
+                    {
+                        Environment.ExitCode = 0;
+                        systemLogger.Error(Resources.UnableToReadPackageServerVersions);
+                        uILogger.WriteError(Resources.UnableToReadPackageServerVersions);
+                        return null;
+                    }
                 }
-                packages = await upgradeTask.ConfigureAwait(false);
 
                 if (packages == null)
                 {
@@ -329,14 +337,6 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
             {
                 systemLogger.Warn(e.Message);
                 uILogger.WriteWarning(Resources.UnableToReadPackageServerVersions);
-                return null;
-            }
-            // if exitcode is not zero, there has been an error
-            if (Environment.ExitCode != 0)
-            {
-                Environment.ExitCode = 0;
-                systemLogger.Error(Resources.UnableToReadPackageServerVersions);
-                uILogger.WriteError(Resources.UnableToReadPackageServerVersions);
                 return null;
             }
 
@@ -379,20 +379,20 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
                     // configure the get made
                     choco.Set(NuGetConfigController.GetListGetServerPackageVersionsConfigAction(packageId, source, includePrerelease));
                     listTask = choco.ListAsync<PackageResult>();
+                    packages = (await listTask.ConfigureAwait(false)).ToList();
+                    // if exitcode is not zero, there has been an error
+                    if (Environment.ExitCode != 0)
+                    {
+                        Environment.ExitCode = 0;
+                        systemLogger.Error(string.Format(Resources.UnableToReadPackageVersions, packageId));
+                        uILogger.WriteError(string.Format(Resources.UnableToReadPackageVersions, packageId));
+                        return null;
+                    }
                 }
-                packages = (await listTask.ConfigureAwait(false)).ToList();
             }
             catch (Exception e)
             {
                 systemLogger.Error(e.Message);
-                uILogger.WriteError(string.Format(Resources.UnableToReadPackageVersions, packageId));
-                return null;
-            }
-            // if exitcode is not zero, there has been an error
-            if (Environment.ExitCode != 0)
-            {
-                Environment.ExitCode = 0;
-                systemLogger.Error(string.Format(Resources.UnableToReadPackageVersions, packageId));
                 uILogger.WriteError(string.Format(Resources.UnableToReadPackageVersions, packageId));
                 return null;
             }
@@ -448,20 +448,20 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
                     // configure the get made
                     choco.Set(NuGetConfigController.GetListSearchServerPackagesConfigAction(query, source, includePrerelease, numberOfPackages));
                     listTask = choco.ListAsync<PackageResult>();
+                    packages = (await listTask.ConfigureAwait(false)).ToList();
+                    // if exitcode is not zero, there has been an error
+                    if (Environment.ExitCode != 0)
+                    {
+                        Environment.ExitCode = 0;
+                        systemLogger.Error(string.Format(Resources.UnableToLoadPackageList, source));
+                        uILogger.WriteError(string.Format(Resources.UnableToLoadPackageList, source));
+                        return null;
+                    }
                 }
-                packages = (await listTask.ConfigureAwait(false)).ToList();
             }
             catch (Exception e)
             {
                 systemLogger.Error(e.Message);
-                uILogger.WriteError(string.Format(Resources.UnableToLoadPackageList, source));
-                return null;
-            }
-            // if exitcode is not zero, there has been an error
-            if (Environment.ExitCode != 0)
-            {
-                Environment.ExitCode = 0;
-                systemLogger.Error(string.Format(Resources.UnableToLoadPackageList, source));
                 uILogger.WriteError(string.Format(Resources.UnableToLoadPackageList, source));
                 return null;
             }
@@ -502,6 +502,19 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
                     // The lock is held until the whole run finishes, because install changes
                     // machine state and the exit code belongs to this run.
                     await choco.RunAsync().ConfigureAwait(false);
+                    // if exitcode is not zero, there has been an error
+                    if (Environment.ExitCode != 0)
+                    {
+                        Environment.ExitCode = 0;
+                        systemLogger.Error(string.Format(Resources.UnabletoInstallPackage, packageId, version));
+                        uILogger.WriteError(string.Format(Resources.UnabletoInstallPackage, packageId, version));
+                        return false;
+                    }
+                    else
+                    {
+                        systemLogger.Info(string.Format(Resources.InstalledPackage, packageId, version));
+                        uILogger.WriteInformation(string.Format(Resources.InstalledPackage, packageId, version));
+                    }
                 }
             }
             catch (Exception e)
@@ -509,19 +522,6 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
                 systemLogger.Error(e.Message);
                 uILogger.WriteError(string.Format(Resources.UnabletoInstallPackage, packageId, version));
                 return false;
-            }
-            // if exitcode is not zero, there has been an error
-            if (Environment.ExitCode != 0)
-            {
-                Environment.ExitCode = 0;
-                systemLogger.Error(string.Format(Resources.UnabletoInstallPackage, packageId, version));
-                uILogger.WriteError(string.Format(Resources.UnabletoInstallPackage, packageId, version));
-                return false;
-            }
-            else
-            {
-                systemLogger.Info(string.Format(Resources.InstalledPackage, packageId, version));
-                uILogger.WriteInformation(string.Format(Resources.InstalledPackage, packageId, version));
             }
             return true;
         }
@@ -545,19 +545,19 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
                     // configure the get made
                     choco.Set(NuGetConfigController.GetUninstallConfigAction(packageId));
                     await choco.RunAsync().ConfigureAwait(false);
+                    // if exitcode is not zero, there has been an error
+                    if (Environment.ExitCode != 0)
+                    {
+                        Environment.ExitCode = 0;
+                        systemLogger.Error(string.Format(Resources.UnableToUninstallPackage, packageId));
+                        uILogger.WriteError(string.Format(Resources.UnableToUninstallPackage, packageId));
+                        return false;
+                    }
                 }
             }
             catch (Exception e)
             {
                 systemLogger.Error(e.Message);
-                uILogger.WriteError(string.Format(Resources.UnableToUninstallPackage, packageId));
-                return false;
-            }
-            // if exitcode is not zero, there has been an error
-            if (Environment.ExitCode != 0)
-            {
-                Environment.ExitCode = 0;
-                systemLogger.Error(string.Format(Resources.UnableToUninstallPackage, packageId));
                 uILogger.WriteError(string.Format(Resources.UnableToUninstallPackage, packageId));
                 return false;
             }
@@ -589,19 +589,19 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
                     // configure the get made
                     choco.Set(NuGetConfigController.GetUpgradeConfigAction(packageId, includePrerelease, sources));
                     await choco.RunAsync().ConfigureAwait(false);
+                    // if exitcode is not zero, there has been an error
+                    if (Environment.ExitCode != 0)
+                    {
+                        Environment.ExitCode = 0;
+                        systemLogger.Error(string.Format(Resources.UnableToUpdatePackage, packageId));
+                        uILogger.WriteError(string.Format(Resources.UnableToUpdatePackage, packageId));
+                        return false;
+                    }
                 }
             }
             catch (Exception e)
             {
                 systemLogger.Error(e.Message);
-                uILogger.WriteError(string.Format(Resources.UnableToUpdatePackage, packageId));
-                return false;
-            }
-            // if exitcode is not zero, there has been an error
-            if (Environment.ExitCode != 0)
-            {
-                Environment.ExitCode = 0;
-                systemLogger.Error(string.Format(Resources.UnableToUpdatePackage, packageId));
                 uILogger.WriteError(string.Format(Resources.UnableToUpdatePackage, packageId));
                 return false;
             }
@@ -687,15 +687,15 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
                     uILogger.WriteWarning(string.Format(Resources.UnableToActivateSource, name));
                     return false;
                 }
-            }
 
-            // if exitcode is not zero, there has been an error
-            if (Environment.ExitCode != 0)
-            {
-                Environment.ExitCode = 0;
-                systemLogger.Error(string.Format(Resources.UnableToActivateSource, name));
-                uILogger.WriteError(string.Format(Resources.UnableToActivateSource, name));
-                return false;
+                // if exitcode is not zero, there has been an error
+                if (Environment.ExitCode != 0)
+                {
+                    Environment.ExitCode = 0;
+                    systemLogger.Error(string.Format(Resources.UnableToActivateSource, name));
+                    uILogger.WriteError(string.Format(Resources.UnableToActivateSource, name));
+                    return false;
+                }
             }
             systemLogger.Info(string.Format(Resources.AddedSource, name));
             uILogger.WriteInformation(string.Format(Resources.AddedSource, name));
@@ -740,19 +740,19 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
                     // configure the remove made
                     choco.Set(NuGetConfigController.GetSourceRemoveConfigAction(name));
                     await choco.RunAsync().ConfigureAwait(false);
+                    // if exitcode is not zero, there has been an error
+                    if (Environment.ExitCode != 0)
+                    {
+                        Environment.ExitCode = 0;
+                        systemLogger.Error(string.Format(Resources.UnableToRemoveSource, name));
+                        uILogger.WriteError(string.Format(Resources.UnableToRemoveSource, name));
+                        return false;
+                    }
                 }
             }
             catch (Exception e)
             {
                 systemLogger.Error(e.Message);
-                uILogger.WriteError(string.Format(Resources.UnableToRemoveSource, name));
-                return false;
-            }
-            // if exitcode is not zero, there has been an error
-            if (Environment.ExitCode != 0)
-            {
-                Environment.ExitCode = 0;
-                systemLogger.Error(string.Format(Resources.UnableToRemoveSource, name));
                 uILogger.WriteError(string.Format(Resources.UnableToRemoveSource, name));
                 return false;
             }
@@ -777,8 +777,14 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
                     // configure the get made
                     choco.Set(NuGetConfigController.GetListTestConnectionConfigAction(source));
                     listTask = choco.ListAsync<PackageResult>();
+                    packages = await listTask.ConfigureAwait(false);
+                    // if exitcode is not zero, there has been an error
+                    if (Environment.ExitCode != 0)
+                    {
+                        Environment.ExitCode = 0;
+                        return false;
+                    }
                 }
-                packages = await listTask.ConfigureAwait(false);
                 if (packages == null)
                 {
                     return false;
@@ -786,12 +792,6 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
             }
             catch
             {
-                return false;
-            }
-            // if exitcode is not zero, there has been an error
-            if (Environment.ExitCode != 0)
-            {
-                Environment.ExitCode = 0;
                 return false;
             }
             // The test-connection configuration is expected to return exactly one package when the
