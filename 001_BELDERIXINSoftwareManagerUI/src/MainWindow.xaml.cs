@@ -118,14 +118,14 @@ namespace BELDERIX.IN.SoftwareManager.UI
 
         private void SaveSizeAndLocation()
         {
-            // don't remember maximized position
-            if (WindowState == WindowState.Maximized)
+            // don't remember maximized or minimized position
+            if (WindowState != WindowState.Normal)
             {
                 Settings.Default.Top = RestoreBounds.Top;
                 Settings.Default.Left = RestoreBounds.Left;
                 Settings.Default.Height = RestoreBounds.Height;
                 Settings.Default.Width = RestoreBounds.Width;
-                Settings.Default.Maximized = true;
+                Settings.Default.Maximized = WindowState == WindowState.Maximized;
             }
             else
             {
@@ -236,10 +236,9 @@ namespace BELDERIX.IN.SoftwareManager.UI
 
         private void MainWindow_Close(object sender, RoutedEventArgs e)
         {
-            // Shutdown ends the application even if other windows are open; OnClosed is then
-            // raised by hand, because this path skips the normal Close sequence.
+            // Shutdown ends the application even if other windows are open; it closes each
+            // window, which raises its Closing and Closed events.
             Application.Current.Shutdown();
-            this.OnClosed(e);
         }
 
         private void MainWindow_Minimize(object sender, RoutedEventArgs e)
@@ -381,12 +380,14 @@ namespace BELDERIX.IN.SoftwareManager.UI
 
         private void ShowLogViewer()
         {
-            // The log view clears neither active flag, so after leaving one of the package views
-            // F5 still reloads that list while the log is shown.
+            // The log view clears the available flag, so F3 is ignored there; the installed flag
+            // stays, so after leaving the installed view F5 still reloads that list.
             this.mainViewModel.ShowServers = false;
             this.showDetailsContentControl.Content = this.logView;
 
             this.HandleBorderNavigationLabels(navigationLogViewLabel.Name);
+
+            this.availablePackagesViewIsActive = false;
         }
 
         /// <summary>

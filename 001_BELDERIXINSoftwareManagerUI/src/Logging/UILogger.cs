@@ -12,9 +12,9 @@ public sealed class UILogger : ILogger
         public UILogger()
         {
             LoggerItems = new ObservableCollection<UILoggerItem>();
-            // WPF locks loggerItemsBindingContext whenever it reads LoggerItems, so items added
-            // from a worker thread can be shown in a bound list without moving to the UI thread
-            // first.
+            // WPF locks loggerItemsBindingContext whenever it reads LoggerItems, and Write and
+            // ClearMessages change it under the same lock, so items added from a worker thread
+            // can be shown in a bound list without moving to the UI thread first.
             BindingOperations.EnableCollectionSynchronization(LoggerItems, loggerItemsBindingContext);
         }
 
@@ -153,7 +153,10 @@ public sealed class UILogger : ILogger
         {
             // The item's time stamp is taken here, when it is constructed, not when the UI shows
             // it. Null messages and null detail data are stored as given.
-            LoggerItems.Add(new UILoggerItem { DetailData = detailData, Message = message, LoggerItemType = outputItemType, Exception = exception });
+            lock (loggerItemsBindingContext)
+            {
+                LoggerItems.Add(new UILoggerItem { DetailData = detailData, Message = message, LoggerItemType = outputItemType, Exception = exception });
+            }
         }
 
         /// <summary>
@@ -162,7 +165,10 @@ public sealed class UILogger : ILogger
         public void ClearMessages()
         {
             // Raises a Reset change, so bound lists drop every row at once rather than one by one.
-            LoggerItems.Clear();
+            lock (loggerItemsBindingContext)
+            {
+                LoggerItems.Clear();
+            }
         }
 
 #region IDisposable

@@ -109,6 +109,9 @@ namespace BELDERIX.IN.SoftwareManager.UI.ViewModels
             using (UIStatus.UseSetActivity(string.Format(UI.Properties.Resources.StatusLoadingPackages, Source.Name), true))
             {
                 Packages?.Clear();
+                // Set as soon as the full list is cleared, so a reset reloads it even after a
+                // failed search.
+                searchIsActive = true;
 
                 List<Package> packages = await nuGetController.SearchPackagesAsync(Search, Source.Adress, numberOfPackages, false);
                 if (packages is null)
@@ -119,10 +122,8 @@ namespace BELDERIX.IN.SoftwareManager.UI.ViewModels
                 Packages = new ObservableCollection<Package>(packages);
                 PackagesView = System.Windows.Data.CollectionViewSource.GetDefaultView(Packages);
                 OnPropertyChanged("PackagesView");
+                UpdateSelectedPackagesCount();
             }
-            // Set only after a successful search; a failed search returns early and leaves the
-            // flag unchanged.
-            searchIsActive = true;
         }
 
         /// <summary>

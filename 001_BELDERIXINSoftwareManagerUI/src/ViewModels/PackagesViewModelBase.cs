@@ -113,7 +113,7 @@ namespace BELDERIX.IN.SoftwareManager.UI.ViewModels
                 // out.
                 using (UIStatus.UseSetActivity(string.Format(Properties.Resources.StatusLoadingVersions), false))
                 {
-                    PackageVersions?.Clear();
+                    PackageVersions = null;
                     var pv = await GetPackageVersions(SelectedPackage);
                     // A null result means the lookup failed, so the log view is opened and the
                     // previous list stays cleared.
@@ -130,7 +130,7 @@ namespace BELDERIX.IN.SoftwareManager.UI.ViewModels
 
         protected void ResetVersions()
         {
-            PackageVersions?.Clear();
+            PackageVersions = null;
             AllVersionsInstallationEnabled = false;
         }
 

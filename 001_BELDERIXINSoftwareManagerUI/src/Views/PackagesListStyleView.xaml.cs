@@ -56,8 +56,8 @@ namespace BELDERIX.IN.SoftwareManager.UI.Views
                 if (dependencyObject.GetType() == typeof(ListViewItem)
                     || dependencyObject.GetType() == typeof(GridViewRowPresenter)
                     || (dependencyObject.GetType() == typeof(ContentPresenter)
-                    && ((ContentPresenter)dependencyObject).Parent != null
-                    && ((ContentPresenter)dependencyObject).Parent.GetType() == typeof(GridViewRowPresenter)))
+                    && VisualTreeHelper.GetParent(dependencyObject) != null
+                    && VisualTreeHelper.GetParent(dependencyObject).GetType() == typeof(GridViewRowPresenter)))
                 {
                     this.packagesViewModel.QuickActionForSelected();
                 }
