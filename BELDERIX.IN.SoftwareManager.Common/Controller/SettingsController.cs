@@ -165,14 +165,14 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
             {
                 // ToLower makes "True" and "TRUE" count. Entries without autocreate, or with a
                 // blank name or url, are skipped without logging.
-                bool b = s.SelectSingleNode("autocreate")?.InnerText.ToLower() == "true";
-                string name = (s.SelectSingleNode("name") as XmlNode)?.InnerText ?? string.Empty;
-                string url = (s.SelectSingleNode("url") as XmlNode)?.InnerText ?? string.Empty;
+                bool autocreate = s.SelectSingleNode("autocreate")?.InnerText.ToLower() == "true";
+                string name = s.SelectSingleNode("name")?.InnerText ?? string.Empty;
+                string url = s.SelectSingleNode("url")?.InnerText ?? string.Empty;
 
-                if (b && !string.IsNullOrWhiteSpace(name) && !string.IsNullOrWhiteSpace(url))
+                if (autocreate && !string.IsNullOrWhiteSpace(name) && !string.IsNullOrWhiteSpace(url))
                 {
                     Source source = new Source(name, url, this);
-                    string hash = (s.SelectSingleNode("hash") as XmlNode)?.InnerText ?? string.Empty;
+                    string hash = s.SelectSingleNode("hash")?.InnerText ?? string.Empty;
 
                     VersionVisibility versionVisibility = this.InterpretHash(hash);
                     source.ShowPrereleases = versionVisibility.ShowPrereleases;
