@@ -60,7 +60,7 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
         private IChocolateyConfigSettingsService configSettingsService;
 
         /// <summary>
-        /// The npgkprovider interval to use when calling softwaremanager functions.
+        /// The milliseconds that chocoLock stays held after each choco call.
         /// </summary>
         public int Interval { private get; set; } = 1000;
 
@@ -118,7 +118,6 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
             List<PackageResult> packages;
             try
             {
-                Task<ICollection<PackageResult>> listTask;
                 // The lock covers configuring choco, the whole list call and reading the exit
                 // code, because choco keeps a single shared configuration that the next Set would
                 // overwrite and the exit code is process-wide. The extension's Interval argument
@@ -127,8 +126,7 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
                 {
                     // configure the get made
                     choco.Set(NuGetConfigController.GetListGetInstalledPackagesConfigAction());
-                    listTask = choco.ListAsync<PackageResult>();
-                    packages = (await listTask.ConfigureAwait(false)).ToList();
+                    packages = (await choco.ListAsync<PackageResult>().ConfigureAwait(false)).ToList();
                     // if exitcode is not zero, there has been an error
                     if (Environment.ExitCode != 0)
                     {
@@ -222,13 +220,11 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
             List<PackageResult> packages;
             try
             {
-                Task<ICollection<PackageResult>> listTask;
                 using (await chocoLock.WaitAsyncWithDelayReleaseOnDispose(Interval).ConfigureAwait(false))
                 {
                     // configure the get made
                     choco.Set(NuGetConfigController.GetListGetServerPackageConfigAction(sources, includePrerelease, numberOfPackages));
-                    listTask = choco.ListAsync<PackageResult>();
-                    packages = (await listTask.ConfigureAwait(false)).ToList();
+                    packages = (await choco.ListAsync<PackageResult>().ConfigureAwait(false)).ToList();
                     // if exitcode is not zero, there has been an error
                     if (Environment.ExitCode != 0)
                     {
@@ -294,7 +290,6 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
                 // counts against timeoutMs. A cancel before Task.Run starts ends in
                 // OperationCanceledException.
                 cancellationToken.CancelAfter(timeoutMs);
-                Task<ConcurrentDictionary<string, PackageResult>> upgradeTask;
                 // Here the lock covers reading the configuration, resolving the service, the whole
                 // run and reading the exit code, so the config passed to upgrade_noop is the one
                 // just set and the exit code belongs to this run.
@@ -306,10 +301,9 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
                     var nugetService = choco.Container().GetInstance<INugetService>();
 
                     // upgrade_noop runs on its own task. The token only stops the task if it has
-                    // not started yet, and the await below never gives up after it starts, so a
+                    // not started yet, and the await never gives up after it starts, so a
                     // hanging call can still block past timeoutMs.
-                    upgradeTask = Task.Run(() => { return nugetService.upgrade_noop(config, null); }, cancellationToken.Token);
-                    packages = await upgradeTask.ConfigureAwait(false);
+                    packages = await Task.Run(() => { return nugetService.upgrade_noop(config, null); }, cancellationToken.Token).ConfigureAwait(false);
                     // if exitcode is not zero, there has been an error
                     if (Environment.ExitCode != 0)
                     {
@@ -373,13 +367,11 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
             List<PackageResult> packages;
             try
             {
-                Task<ICollection<PackageResult>> listTask;
                 using (await chocoLock.WaitAsyncWithDelayReleaseOnDispose(Interval).ConfigureAwait(false))
                 {
                     // configure the get made
                     choco.Set(NuGetConfigController.GetListGetServerPackageVersionsConfigAction(packageId, source, includePrerelease));
-                    listTask = choco.ListAsync<PackageResult>();
-                    packages = (await listTask.ConfigureAwait(false)).ToList();
+                    packages = (await choco.ListAsync<PackageResult>().ConfigureAwait(false)).ToList();
                     // if exitcode is not zero, there has been an error
                     if (Environment.ExitCode != 0)
                     {
@@ -442,13 +434,11 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
             List<PackageResult> packages = null;
             try
             {
-                Task<ICollection<PackageResult>> listTask;
                 using (await chocoLock.WaitAsyncWithDelayReleaseOnDispose(Interval).ConfigureAwait(false))
                 {
                     // configure the get made
                     choco.Set(NuGetConfigController.GetListSearchServerPackagesConfigAction(query, source, includePrerelease, numberOfPackages));
-                    listTask = choco.ListAsync<PackageResult>();
-                    packages = (await listTask.ConfigureAwait(false)).ToList();
+                    packages = (await choco.ListAsync<PackageResult>().ConfigureAwait(false)).ToList();
                     // if exitcode is not zero, there has been an error
                     if (Environment.ExitCode != 0)
                     {
@@ -771,13 +761,11 @@ namespace BELDERIX.IN.SoftwareManager.Common.Controller
             ICollection<PackageResult> packages = null;
             try
             {
-                Task<ICollection<PackageResult>> listTask;
                 using (await chocoLock.WaitAsyncWithDelayReleaseOnDispose(Interval).ConfigureAwait(false))
                 {
                     // configure the get made
                     choco.Set(NuGetConfigController.GetListTestConnectionConfigAction(source));
-                    listTask = choco.ListAsync<PackageResult>();
-                    packages = await listTask.ConfigureAwait(false);
+                    packages = await choco.ListAsync<PackageResult>().ConfigureAwait(false);
                     // if exitcode is not zero, there has been an error
                     if (Environment.ExitCode != 0)
                     {
