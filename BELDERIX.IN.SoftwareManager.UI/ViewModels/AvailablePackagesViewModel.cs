@@ -63,8 +63,7 @@ namespace BELDERIX.IN.SoftwareManager.UI.ViewModels
             using (UIStatus.UseSetActivity(string.Format(UI.Properties.Resources.StatusLoadingPackages, Source.Name)))
             {
                 Packages?.Clear();
-                bool showPrereleases = Source.ShowPrereleases;
-                List<Package> packages = await nuGetController.GetPackagesAsync(Source.Adress, numberOfPackages, Source.GetLanguages(), showPrereleases);
+                List<Package> packages = await nuGetController.GetPackagesAsync(Source.Adress, numberOfPackages, Source.GetLanguages(), Source.ShowPrereleases);
                 // A null result means the load failed; the log view is shown and the cleared list
                 // is left as it is.
                 if (packages is null)

@@ -97,7 +97,7 @@ namespace BELDERIX.IN.SoftwareManager.UI.ViewModels
                 bool loadPrereleases = sourcesViewModel.Sources.Any((s) => s.ShowPrereleases);
                 OutdatedCounter = 0;
                 // Both lookups are started before either is awaited so they run at the same time;
-                // 100000 is the count passed to each call.
+                // 100000 is the timeout in milliseconds passed to each call.
                 Task<List<Package>> taskServerPackagesNoBeta = nuGetController.GetLatestVersionOfInstalledPackagesAsync(false, 100000);
                 Task<List<Package>> taskServerPackagesWithBeta = null;
                 List<Package> serverPackagesWithBeta = null;

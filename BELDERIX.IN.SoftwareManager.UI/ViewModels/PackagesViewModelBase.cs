@@ -111,7 +111,7 @@ namespace BELDERIX.IN.SoftwareManager.UI.ViewModels
 
                 // Non-blocking activity: the progress is shown but other actions are not locked
                 // out.
-                using (UIStatus.UseSetActivity(string.Format(Properties.Resources.StatusLoadingVersions), false))
+                using (UIStatus.UseSetActivity(Properties.Resources.StatusLoadingVersions, false))
                 {
                     PackageVersions = null;
                     var pv = await GetPackageVersions(SelectedPackage);

@@ -24,16 +24,16 @@ namespace BELDERIX.IN.SoftwareManager.UI.Views
             InitializeComponent();
         }
 
-        public PackageDetailsView(IPackageViewModel installedPackagesViewModel)
+        public PackageDetailsView(IPackageViewModel packagesViewModel)
         {
             this.InitializeComponent();
-            this.packageDetailsViewModel = installedPackagesViewModel;
+            this.packageDetailsViewModel = packagesViewModel;
             this.DataContext = this.packageDetailsViewModel;
         }
 
-        public void SetViewModel(IPackageViewModel installedPackagesViewModel)
+        public void SetViewModel(IPackageViewModel packagesViewModel)
         {
-            this.packageDetailsViewModel = installedPackagesViewModel;
+            this.packageDetailsViewModel = packagesViewModel;
             this.DataContext = this.packageDetailsViewModel;
 
         }
